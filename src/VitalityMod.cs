@@ -835,12 +835,14 @@ namespace VitalityMod
                     // Auto-raise starts only when vitality is below three quarters of the
                     // Jump/Run/Swim mean. It then raises vitality up to the full mean. Example:
                     // 0.3, 0.6 and 0.3 give a trigger at 0.3 and a target of 0.4.
+                    // It stays off while the mod is disabled: the skill is then not registered,
+                    // raising it does nothing and the loop below would never end.
                     float maxlevelplayer = (factorrun + factorswim + factorheal) / 4;
 
                     Hardcoreskill = (factorrun + factorswim + factorheal) / 3;
                     
 
-                    if (vit < maxlevelplayer && cfg_AutoRaise.Value)
+                    if (vit < maxlevelplayer && cfg_AutoRaise.Value && cfg_Enable_Mod.Value)
                     {
                         // The loop ends only once the vitality factor reaches the mean. Each pass
                         // raises the skill by 1 and re-reads the factor.
