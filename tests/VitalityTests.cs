@@ -48,7 +48,7 @@ public class VitalityTests
         Player player = Host.NewPlayer(0);
 
         player.m_running = true;
-        player.Frames(600);
+        player.Frames(600); // 600 x 0.002
         Assert.Equal(1f, player.Level());
         player.m_flying = true;
         player.Frames(600);
@@ -56,12 +56,12 @@ public class VitalityTests
 
         player.m_running = player.m_flying = false;
         player.m_inWater = true;
-        player.Frames(220);
+        player.Frames(220); // stamina falls on each frame: 220 x 0.005
         Assert.Equal(2f, player.Level());
         player.m_stamina = 0;
-        player.Frames(300);
+        player.Frames(300); // stamina stays at 0
         Assert.Equal(2f, player.Level());
-        for (int i = 0; i < 70; i++)
+        for (int i = 0; i < 70; i++) // 70 x 0.015, with or without the stamina to jump
             player.Jump();
         Assert.Equal(3f, player.Level());
     }
