@@ -58,7 +58,7 @@ public class Skills
         SkillDef def = GetSkillDef(type);
         if (def == null)
             return;
-        float level = GetSkillLevel(type);
+        m_levels.TryGetValue(type, out float level);
         m_progress.TryGetValue(type, out float progress);
         progress += value * def.m_increaseStep;
         for (; progress >= 1f && level < 100f; progress -= 1f)
