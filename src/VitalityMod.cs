@@ -80,8 +80,8 @@ namespace VitalityMod
         private static float health_lvl = 0f;
         private static float stamina_lvl = 0f;
         /// <summary>
-        /// Last vitality factor written by Hardcore or IncreaseSkill. The mining and woodcutting
-        /// patches read it, not the hitting player's own factor.
+        /// Last vitality factor of the local player, written by Hardcore or IncreaseSkill. The
+        /// mining and woodcutting patches read it.
         /// </summary>
         private static float vit = 0f;
 
@@ -92,14 +92,19 @@ namespace VitalityMod
         private static float BaseAttackStamina = 5f;
 
         /// <summary>
-        /// Mean of the Jump, Run and Swim skill factors, refreshed in Hardcore. In hardcore mode
-        /// every bonus is multiplied by it.
+        /// Mean of the local player's Jump, Run and Swim skill factors, refreshed in Hardcore. In
+        /// hardcore mode every bonus is multiplied by it.
         /// </summary>
         private static float Hardcoreskill = 0;
         /// <summary>
         /// Clamped copy of the work stamina factor, in the range 0 to 0.75, refreshed in Hardcore.
         /// </summary>
         private static float WorkerFkt = 0;
+        /// <summary>
+        /// Whether Awake registered the skill. Auto-raise needs it, or raising the skill does
+        /// nothing and its loop never ends.
+        /// </summary>
+        private static bool registered = false;
 
         //Sets the Harmonypatch for the vitalitySkill "Carryweight"
         private void VitalityCarryWeight()
@@ -232,6 +237,7 @@ namespace VitalityMod
             // time.
             CreateConfig();                       
 
+            registered = cfg_Enable_Mod.Value;
             if (cfg_Enable_Mod.Value)
             {
                 // A missing heart.png gives a null icon here, not an exception.
@@ -820,7 +826,9 @@ namespace VitalityMod
         {
             private static void Prefix(Character __instance)
             {
-                if (__instance.IsPlayer() == true)
+                // Only the local player's frames set the shared vit and Hardcoreskill, as every
+                // loaded player character runs this patch.
+                if (__instance.IsPlayer() == true && __instance == Player.m_localPlayer)
                 {
                     Player player = (Player)__instance;
 
@@ -835,14 +843,14 @@ namespace VitalityMod
                     // Auto-raise starts only when vitality is below three quarters of the
                     // Jump/Run/Swim mean. It then raises vitality up to the full mean. Example:
                     // 0.3, 0.6 and 0.3 give a trigger at 0.3 and a target of 0.4.
-                    // It stays off while the mod is disabled: the skill is then not registered,
-                    // raising it does nothing and the loop below would never end.
+                    // It stays off while the skill is not registered (the mod was disabled at
+                    // start): raising it does nothing and the loop below would never end.
                     float maxlevelplayer = (factorrun + factorswim + factorheal) / 4;
 
                     Hardcoreskill = (factorrun + factorswim + factorheal) / 3;
                     
 
-                    if (vit < maxlevelplayer && cfg_AutoRaise.Value && cfg_Enable_Mod.Value)
+                    if (vit < maxlevelplayer && cfg_AutoRaise.Value && registered)
                     {
                         // The loop ends only once the vitality factor reaches the mean. Each pass
                         // raises the skill by 1 and re-reads the factor.
@@ -877,9 +885,8 @@ namespace VitalityMod
                     {
                         if (hit.m_skill == global::Skills.SkillType.Pickaxes)
                         {
-                            // The player credited is the closest one within 10 units of the hit
-                            // point.
-                            Player closestPlayer = Player.GetClosestPlayer(hit.m_point, 10f);
+                            // The player credited is the attacker, the local player.
+                            Player closestPlayer = Player.m_localPlayer;
                             // Damage is scaled by 1 + vit. A hit of 20 at vit 0.5 becomes 30, and
                             // experience becomes 0.1 + 0.3 = 0.4.
                             float addvit_dmg = hit.m_damage.m_damage + (hit.m_damage.m_damage * vit);
@@ -953,8 +960,8 @@ namespace VitalityMod
                 {
                     if (Player.m_localPlayer.GetZDOID() == hit.m_attacker)
                     {
-                        // The same 10-unit closest-player rule as for mining.
-                        Player closestPlayer = Player.GetClosestPlayer(hit.m_point, 10f);
+                        // As for mining, the attacker, the local player, is credited.
+                        Player closestPlayer = Player.m_localPlayer;
                         // Only hits whose tool tier reaches the tree's minimum get the damage
                         // bonus, reduced stamina and experience.
                         if (hit.m_skill == global::Skills.SkillType.WoodCutting && hit.m_toolTier >= __instance.m_minToolTier)
@@ -984,8 +991,8 @@ namespace VitalityMod
                 if (cfg_Enable_WorkStaminaDrain.Value)
                 {
                     ZDOID id = Player.m_localPlayer.GetZDOID();
-                    Player closestPlayer = Player.GetClosestPlayer(hit.m_point, 10f);
-                    // Null checks come first, because the closest player and the held item are
+                    Player closestPlayer = Player.m_localPlayer;
+                    // Null checks come first, because the local player and the held item are
                     // dereferenced below.
                     if ((closestPlayer != (UnityEngine.Object)null) && (closestPlayer.GetRightItem() != null))
                     {

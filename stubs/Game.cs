@@ -145,7 +145,6 @@ public class Player : Character
     }
 
     public static Player m_localPlayer;
-    private static readonly List<Player> s_players = new List<Player>();
 
     public readonly Skills m_skills = new Skills();
     public readonly List<Food> m_foods = new List<Food>();
@@ -170,19 +169,6 @@ public class Player : Character
     public float m_foodRegenTimer;
     /// <summary>Seconds since stamina was last spent.</summary>
     private float m_staminaRegenTimer;
-
-    private void Awake()
-    {
-        s_players.Add(this);
-    }
-
-    public static List<Player> GetAllPlayers() => s_players;
-
-    public static Player GetClosestPlayer(Vector3 point, float maxRange)
-    {
-        return s_players.Where(player => Vector3.Distance(player.transform.position, point) <= maxRange)
-            .OrderBy(player => Vector3.Distance(player.transform.position, point)).FirstOrDefault();
-    }
 
     public override bool IsPlayer() => true;
     public override float GetSkillFactor(Skills.SkillType skill) => m_skills.GetSkillFactor(skill);
@@ -212,9 +198,14 @@ public class Player : Character
         return true;
     }
 
+    /// <summary>
+    /// Every loaded character has its frames, but stats are updated for the local player only: each
+    /// other player's client updates its own.
+    /// </summary>
     protected override void UpdateCharacter(float dt)
     {
-        UpdateStats(dt);
+        if (this == m_localPlayer)
+            UpdateStats(dt);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -288,7 +279,6 @@ public class HitData
 
     public DamageTypes m_damage;
     public int m_toolTier;
-    public Vector3 m_point;
     public ZDOID m_attacker;
     public Skills.SkillType m_skill;
 

@@ -60,11 +60,6 @@ namespace UnityEngine
             this.y = y;
             this.z = z;
         }
-
-        public static float Distance(Vector3 a, Vector3 b)
-        {
-            return (float)Math.Sqrt((a.x - b.x) * (a.x - b.x) + (a.y - b.y) * (a.y - b.y) + (a.z - b.z) * (a.z - b.z));
-        }
     }
 
     public struct Vector2

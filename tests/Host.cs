@@ -21,7 +21,6 @@ static class Host
     {
         new Harmony(Plugin.PluginGUID).UnpatchAll(Plugin.PluginGUID);
         SkillInjector.RegisteredSkills.Clear();
-        Player.GetAllPlayers().Clear();
         Chat.instance.m_chatBuffer.Clear();
         if (edit == null && File.Exists(ConfigPath))
             File.Delete(ConfigPath);

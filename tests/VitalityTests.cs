@@ -32,13 +32,17 @@ public class VitalityTests
         Host.Start(text => text.Replace("CarryWeight = 4", "CarryWeight = 2"));
         Assert.Equal(300f + 50 * 2, Host.NewPlayer(50).GetMaxCarryWeight());
 
-        Host.Start(text => text.Replace("Mod enable: = True", "Mod enable: = False").Replace("Autoraise enable: = False", "Autoraise enable: = True"));
+        Plugin plugin = Host.Start(text => text.Replace("Mod enable: = True", "Mod enable: = False").Replace("Autoraise enable: = False", "Autoraise enable: = True"));
         Assert.Null(new Skills().GetSkillDef(Host.Vitality));
         Player player = Host.NewPlayer(0, 25, 50, 25);
-        // Auto-raise must leave the unregistered skill alone instead of raising it for ever.
+        // Auto-raise must leave the unregistered skill alone instead of raising it for ever, also once
+        // the mod is enabled while the game runs.
         Task frame = Task.Run(() => player.Frames(1));
         Assert.Same(frame, await Task.WhenAny(frame, Task.Delay(5000)));
         Assert.Equal(300f, player.GetMaxCarryWeight());
+        plugin.Set("1. General GameSetting", "Mod enable:", true);
+        frame = Task.Run(() => player.Frames(1));
+        Assert.Same(frame, await Task.WhenAny(frame, Task.Delay(5000)));
     }
 
     [Fact]
@@ -89,8 +93,12 @@ public class VitalityTests
         Plugin plugin = Host.Start();
         plugin.Set("1. General GameSetting", "Hardcore enable:", true);
         Player player = Host.NewPlayer(50, 25, 50, 25);
+        Player other = Host.NewPlayer(0);
+        Player.m_localPlayer = player;
         // The jump force patch runs before the one that sets the multiplier, so it takes a frame more.
         player.Frames(2);
+        // Another player's character, whose frame must not set the local player's multiplier.
+        other.Frames(1);
 
         Assert.Equal(300f + 50 * 4 / 3f, player.GetMaxCarryWeight(), 3);
         Assert.Equal(8f + 8 * 0.5f / 3, player.m_jumpForce, 4);
