@@ -832,11 +832,9 @@ namespace VitalityMod
                 {
                     Player player = (Player)__instance;
 
-                    // These are the Jump, Run and Swim skill factors, in that order, whatever the
-                    // local names say.
-                    float factorrun = player.GetSkillFactor(global::Skills.SkillType.Jump);
-                    float factorswim = player.GetSkillFactor(global::Skills.SkillType.Run);
-                    float factorheal = player.GetSkillFactor(global::Skills.SkillType.Swim);
+                    float factorjump = player.GetSkillFactor(global::Skills.SkillType.Jump);
+                    float factorrun = player.GetSkillFactor(global::Skills.SkillType.Run);
+                    float factorswim = player.GetSkillFactor(global::Skills.SkillType.Swim);
 
                     vit = player.GetSkillFactor(VitalityMod.skill);
 
@@ -845,16 +843,16 @@ namespace VitalityMod
                     // 0.3, 0.6 and 0.3 give a trigger at 0.3 and a target of 0.4.
                     // It stays off while the skill is not registered (the mod was disabled at
                     // start): raising it does nothing and the loop below would never end.
-                    float maxlevelplayer = (factorrun + factorswim + factorheal) / 4;
+                    float maxlevelplayer = (factorjump + factorrun + factorswim) / 4;
 
-                    Hardcoreskill = (factorrun + factorswim + factorheal) / 3;
+                    Hardcoreskill = (factorjump + factorrun + factorswim) / 3;
                     
 
                     if (vit < maxlevelplayer && cfg_AutoRaise.Value && registered)
                     {
                         // The loop ends only once the vitality factor reaches the mean. Each pass
                         // raises the skill by 1 and re-reads the factor.
-                        while (vit < ((factorrun + factorswim + factorheal) / 3))
+                        while (vit < ((factorjump + factorrun + factorswim) / 3))
                         {
                             player.RaiseSkill(VitalityMod.skill, 1);
                             vit = player.GetSkillFactor(VitalityMod.skill);
