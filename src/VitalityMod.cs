@@ -415,39 +415,33 @@ namespace VitalityMod
             static void Prefix(Player __instance, ref float ___m_foodRegenTimer)
             {
                 // Runs whenever SelfHeal is on, on any active player instance.
-                if ((UnityEngine.Object)__instance != (UnityEngine.Object)null && __instance.isActiveAndEnabled && VitalityMod.cfg_SelfHeal.Value)
+                if (__instance != null && __instance.isActiveAndEnabled && VitalityMod.cfg_SelfHeal.Value)
                 {
+                    float vitality = __instance.GetSkillFactor(VitalityMod.skill);
 
+                    // Healing happens only on a call where the timer is exactly zero.
+                    if (___m_foodRegenTimer == 0.0d)
                     {
-                        Player comp1 = __instance;
-                        Character comp2 = __instance;
-
-                        float vitality = comp1.GetSkillFactor(VitalityMod.skill);
-
-                        // Healing happens only on a call where the timer is exactly zero.
-                        if (___m_foodRegenTimer == 0.0d)
+                        float healing = 0;
+                        // Without food: 2 plus 3% of max health scaled by vitality. With food
+                        // the heal is a flat 2. Example: max health 100 and factor 0.5 give 2
+                        // + 3 * 0.5 = 3.5.
+                        if (__instance.GetFoods().Count < 1)
                         {
-                            float healing = 0;
-                            // Without food: 2 plus 3% of max health scaled by vitality. With food
-                            // the heal is a flat 2. Example: max health 100 and factor 0.5 give 2
-                            // + 3 * 0.5 = 3.5.
-                            if (comp1.GetFoods().Count < 1)
-                            {
-                                healing = 2 + (comp1.GetMaxHealth() * 0.03f) * vitality;
-                            }
-                            else
-                            {
-                                healing = 2;
-                            }
-                            // The CampFire status replaces both results above. With max health 100
-                            // and factor 0.5 this gives 4 + 4 * 0.5 = 6.
-                            if ((UnityEngine.Object)comp2.GetSEMan().GetStatusEffect("CampFire") != (UnityEngine.Object)null)
-                            {
-                                healing = 4 + (comp1.GetMaxHealth() * 0.04f) * vitality;
-
-                            }
-                            comp1.Heal(healing, true);
+                            healing = 2 + (__instance.GetMaxHealth() * 0.03f) * vitality;
                         }
+                        else
+                        {
+                            healing = 2;
+                        }
+                        // The CampFire status replaces both results above. With max health 100
+                        // and factor 0.5 this gives 4 + 4 * 0.5 = 6.
+                        if (__instance.GetSEMan().GetStatusEffect("CampFire") != null)
+                        {
+                            healing = 4 + (__instance.GetMaxHealth() * 0.04f) * vitality;
+
+                        }
+                        __instance.Heal(healing, true);
                     }
                 }
             }
@@ -521,27 +515,26 @@ namespace VitalityMod
             {
                 if (VitalityMod.cfg_Enable_Mod.Value)
                 {
-                    Player comp1 = __instance;
-                    vit = comp1.GetSkillFactor(VitalityMod.skill);
+                    vit = __instance.GetSkillFactor(VitalityMod.skill);
                     // No training while flying.
-                    if (!comp1.IsFlying())
+                    if (!__instance.IsFlying())
                     {
                         // Running counts only on the ground, 0.002 per call.
-                        if (comp1.IsRunning() && comp1.IsOnGround())
+                        if (__instance.IsRunning() && __instance.IsOnGround())
                         {
-                            VitalityMod.Increase(comp1, 0.002f);
+                            VitalityMod.Increase(__instance, 0.002f);
                         }
 
-                        if (comp1.InWaterSwimDepth())
+                        if (__instance.InWaterSwimDepth())
                         {
                             // Swimming trains only when the stamina percentage changed since the
                             // previous call. Floating with unchanging stamina gives nothing. The
                             // stored value is shared by all players.
-                            if (stamina != comp1.GetStaminaPercentage())
+                            if (stamina != __instance.GetStaminaPercentage())
                             {
-                                VitalityMod.Increase(comp1, 0.005f);
+                                VitalityMod.Increase(__instance, 0.005f);
                             }
-                            stamina = comp1.GetStaminaPercentage();
+                            stamina = __instance.GetStaminaPercentage();
                         }
                     }
                 }
