@@ -877,7 +877,7 @@ namespace VitalityMod
                         if (hit.m_skill == global::Skills.SkillType.Pickaxes)
                         {
                             // The player credited is the attacker, the local player.
-                            Player closestPlayer = Player.m_localPlayer;
+                            Player player = Player.m_localPlayer;
                             // Damage is scaled by 1 + vit. A hit of 20 at vit 0.5 becomes 30, and
                             // experience becomes 0.1 + 0.3 = 0.4.
                             float addvit_dmg = hit.m_damage.m_damage + (hit.m_damage.m_damage * vit);
@@ -886,9 +886,9 @@ namespace VitalityMod
                             // The held item's attack stamina is rewritten on each qualifying hit
                             // and stays at that value until another hit rewrites it. At vit 0.5
                             // and WorkerFkt 0.33 it is 5 - 0.825 = 4.175.
-                            closestPlayer.GetRightItem().m_shared.m_attack.m_attackStamina = BaseAttackStamina - ((BaseAttackStamina * vit) * WorkerFkt);
-                            VitalityMod.Increase(closestPlayer, 0.1f + (addvit_dmg * 0.01f));
-                            if (cfg_Debug.Value) { Debug.Log("Player: " + closestPlayer.GetPlayerName() + " hit on: " + __instance.name + " used Skill: " + hit.m_skill.ToString() + " gained EXP: true"); }
+                            player.GetRightItem().m_shared.m_attack.m_attackStamina = BaseAttackStamina - ((BaseAttackStamina * vit) * WorkerFkt);
+                            VitalityMod.Increase(player, 0.1f + (addvit_dmg * 0.01f));
+                            if (cfg_Debug.Value) { Debug.Log("Player: " + player.GetPlayerName() + " hit on: " + __instance.name + " used Skill: " + hit.m_skill.ToString() + " gained EXP: true"); }
                         }
                     }
                 }
@@ -952,21 +952,21 @@ namespace VitalityMod
                     if (Player.m_localPlayer.GetZDOID() == hit.m_attacker)
                     {
                         // As for mining, the attacker, the local player, is credited.
-                        Player closestPlayer = Player.m_localPlayer;
+                        Player player = Player.m_localPlayer;
                         // Only hits whose tool tier reaches the tree's minimum get the damage
                         // bonus, reduced stamina and experience.
                         if (hit.m_skill == global::Skills.SkillType.WoodCutting && hit.m_toolTier >= __instance.m_minToolTier)
                         {
                             float addvit_dmg = hit.m_damage.m_damage + (hit.m_damage.m_damage * VitalityMod.vit);
                             hit.m_damage.m_damage = addvit_dmg;
-                            closestPlayer.GetRightItem().m_shared.m_attack.m_attackStamina = BaseAttackStamina - ((BaseAttackStamina * vit) * WorkerFkt);
-                            VitalityMod.Increase(closestPlayer, 0.1f + (addvit_dmg * 0.01f));
-                            if (cfg_Debug.Value) { Debug.Log("WoodCutting Player: " + closestPlayer.GetPlayerName() + " hit on: " + __instance.name + " used Skill: " + hit.m_skill.ToString() + " gained EXP: true dmg:" + hit.GetTotalPhysicalDamage().ToString()); }
+                            player.GetRightItem().m_shared.m_attack.m_attackStamina = BaseAttackStamina - ((BaseAttackStamina * vit) * WorkerFkt);
+                            VitalityMod.Increase(player, 0.1f + (addvit_dmg * 0.01f));
+                            if (cfg_Debug.Value) { Debug.Log("WoodCutting Player: " + player.GetPlayerName() + " hit on: " + __instance.name + " used Skill: " + hit.m_skill.ToString() + " gained EXP: true dmg:" + hit.GetTotalPhysicalDamage().ToString()); }
                         }
                         else if (hit.m_skill == global::Skills.SkillType.WoodCutting && hit.m_toolTier < __instance.m_minToolTier)
                         {
-                            closestPlayer.GetRightItem().m_shared.m_attack.m_attackStamina = BaseAttackStamina;
-                            if (cfg_Debug.Value) { Debug.Log("WoodCutting Player: " + closestPlayer.GetPlayerName() + " hit on: " + __instance.name + " used Skill: " + hit.m_skill.ToString() + " gained EXP: false, wrong tier dmg:" + hit.GetTotalPhysicalDamage().ToString()); }
+                            player.GetRightItem().m_shared.m_attack.m_attackStamina = BaseAttackStamina;
+                            if (cfg_Debug.Value) { Debug.Log("WoodCutting Player: " + player.GetPlayerName() + " hit on: " + __instance.name + " used Skill: " + hit.m_skill.ToString() + " gained EXP: false, wrong tier dmg:" + hit.GetTotalPhysicalDamage().ToString()); }
                             Chat.instance.SendText(Talker.Type.Shout, "LOL^^");
                         }
                     }
@@ -981,11 +981,10 @@ namespace VitalityMod
             {
                 if (cfg_Enable_WorkStaminaDrain.Value)
                 {
-                    ZDOID id = Player.m_localPlayer.GetZDOID();
-                    Player closestPlayer = Player.m_localPlayer;
+                    Player player = Player.m_localPlayer;
                     // Null checks come first, because the local player and the held item are
                     // dereferenced below.
-                    if ((closestPlayer != (UnityEngine.Object)null) && (closestPlayer.GetRightItem() != null))
+                    if ((player != null) && (player.GetRightItem() != null))
                     {
                         if (Player.m_localPlayer.GetZDOID() == hit.m_attacker)
                         {
@@ -993,15 +992,15 @@ namespace VitalityMod
                             {
                                 float addvit_dmg = hit.m_damage.m_damage + (hit.m_damage.m_damage * VitalityMod.vit);
                                 hit.m_damage.m_damage = addvit_dmg;
-                                closestPlayer.GetRightItem().m_shared.m_attack.m_attackStamina = BaseAttackStamina - ((BaseAttackStamina * vit) * WorkerFkt);
-                                VitalityMod.Increase(closestPlayer, 0.1f + (addvit_dmg * 0.01f));
-                                if (cfg_Debug.Value) { Debug.Log("WoodCutting_II Player: " + closestPlayer.GetPlayerName() + " hit on: " + __instance.name + " used Skill: " + hit.m_skill.ToString() + " gained EXP: true dmg:" + hit.GetTotalPhysicalDamage().ToString()); }
+                                player.GetRightItem().m_shared.m_attack.m_attackStamina = BaseAttackStamina - ((BaseAttackStamina * vit) * WorkerFkt);
+                                VitalityMod.Increase(player, 0.1f + (addvit_dmg * 0.01f));
+                                if (cfg_Debug.Value) { Debug.Log("WoodCutting_II Player: " + player.GetPlayerName() + " hit on: " + __instance.name + " used Skill: " + hit.m_skill.ToString() + " gained EXP: true dmg:" + hit.GetTotalPhysicalDamage().ToString()); }
                             }
                             else
                             {
                                 // Any non-woodcutting hit on a log by the local player resets the
                                 // held item's attack stamina.
-                                closestPlayer.GetRightItem().m_shared.m_attack.m_attackStamina = BaseAttackStamina;
+                                player.GetRightItem().m_shared.m_attack.m_attackStamina = BaseAttackStamina;
                             }
                         }
                     }
