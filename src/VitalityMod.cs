@@ -327,11 +327,11 @@ namespace VitalityMod
         public static class VitalityHealth
         {
             /// <summary>
-            /// The attribute, not the method name, makes this a prefix. It must stay a prefix,
-            /// because changing the ref argument only has an effect before SetMaxHealth uses it.
+            /// It must stay a prefix, because changing the ref argument only has an effect before
+            /// SetMaxHealth uses it.
             /// </summary>
             [HarmonyPrefix]
-            static void Postfix(Player __instance, ref float health)
+            static void Prefix(Player __instance, ref float health)
             {
                 if (cfg_Enable_Mod.Value)
                 {
