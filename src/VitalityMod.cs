@@ -825,9 +825,9 @@ namespace VitalityMod
                 {
                     Player player = (Player)__instance;
 
-                    float factorjump = player.GetSkillFactor(global::Skills.SkillType.Jump);
-                    float factorrun = player.GetSkillFactor(global::Skills.SkillType.Run);
-                    float factorswim = player.GetSkillFactor(global::Skills.SkillType.Swim);
+                    float factorjump = player.GetSkillFactor(Skills.SkillType.Jump);
+                    float factorrun = player.GetSkillFactor(Skills.SkillType.Run);
+                    float factorswim = player.GetSkillFactor(Skills.SkillType.Swim);
 
                     vit = player.GetSkillFactor(VitalityMod.skill);
 
@@ -874,7 +874,7 @@ namespace VitalityMod
                     // Only hits whose attacker is the local player are processed.
                     if (Player.m_localPlayer.GetZDOID() == hit.m_attacker)
                     {
-                        if (hit.m_skill == global::Skills.SkillType.Pickaxes)
+                        if (hit.m_skill == Skills.SkillType.Pickaxes)
                         {
                             // The player credited is the attacker, the local player.
                             Player player = Player.m_localPlayer;
@@ -904,10 +904,10 @@ namespace VitalityMod
                 {
                     if (Player.m_localPlayer.GetZDOID() == hit.m_attacker)
                     {
-                        Player player = global::Player.m_localPlayer;
+                        Player player = Player.m_localPlayer;
                         // Pickaxe hits count only on objects whose name contains "rock", in any
                         // letter case. Woodcutting hits count on any destructible.
-                        if (__instance.name.ToLower().Contains("rock") && hit.m_skill == global::Skills.SkillType.Pickaxes)
+                        if (__instance.name.ToLower().Contains("rock") && hit.m_skill == Skills.SkillType.Pickaxes)
                         {
                             float addvit_dmg = hit.m_damage.m_damage + (hit.m_damage.m_damage * VitalityMod.vit);
                             hit.m_damage.m_damage = addvit_dmg;
@@ -915,7 +915,7 @@ namespace VitalityMod
                             VitalityMod.Increase(player, 0.1f + (addvit_dmg * 0.01f));                                
                             if (cfg_Debug.Value) { Debug.Log("Destroy_Little_Things Player: " + player.GetPlayerName() + " hit on: " + __instance.name + " used Skill: " + hit.m_skill.ToString() + " gained EXP: true"); }
                         }
-                        else if (hit.m_skill == global::Skills.SkillType.WoodCutting)
+                        else if (hit.m_skill == Skills.SkillType.WoodCutting)
                         {
                             float addvit_dmg = hit.m_damage.m_damage + (hit.m_damage.m_damage * VitalityMod.vit);
                             hit.m_damage.m_damage = addvit_dmg;
@@ -955,7 +955,7 @@ namespace VitalityMod
                         Player player = Player.m_localPlayer;
                         // Only hits whose tool tier reaches the tree's minimum get the damage
                         // bonus, reduced stamina and experience.
-                        if (hit.m_skill == global::Skills.SkillType.WoodCutting && hit.m_toolTier >= __instance.m_minToolTier)
+                        if (hit.m_skill == Skills.SkillType.WoodCutting && hit.m_toolTier >= __instance.m_minToolTier)
                         {
                             float addvit_dmg = hit.m_damage.m_damage + (hit.m_damage.m_damage * VitalityMod.vit);
                             hit.m_damage.m_damage = addvit_dmg;
@@ -963,7 +963,7 @@ namespace VitalityMod
                             VitalityMod.Increase(player, 0.1f + (addvit_dmg * 0.01f));
                             if (cfg_Debug.Value) { Debug.Log("WoodCutting Player: " + player.GetPlayerName() + " hit on: " + __instance.name + " used Skill: " + hit.m_skill.ToString() + " gained EXP: true dmg:" + hit.GetTotalPhysicalDamage().ToString()); }
                         }
-                        else if (hit.m_skill == global::Skills.SkillType.WoodCutting && hit.m_toolTier < __instance.m_minToolTier)
+                        else if (hit.m_skill == Skills.SkillType.WoodCutting && hit.m_toolTier < __instance.m_minToolTier)
                         {
                             player.GetRightItem().m_shared.m_attack.m_attackStamina = BaseAttackStamina;
                             if (cfg_Debug.Value) { Debug.Log("WoodCutting Player: " + player.GetPlayerName() + " hit on: " + __instance.name + " used Skill: " + hit.m_skill.ToString() + " gained EXP: false, wrong tier dmg:" + hit.GetTotalPhysicalDamage().ToString()); }
@@ -988,7 +988,7 @@ namespace VitalityMod
                     {
                         if (Player.m_localPlayer.GetZDOID() == hit.m_attacker)
                         {
-                            if (hit.m_skill == global::Skills.SkillType.WoodCutting)
+                            if (hit.m_skill == Skills.SkillType.WoodCutting)
                             {
                                 float addvit_dmg = hit.m_damage.m_damage + (hit.m_damage.m_damage * VitalityMod.vit);
                                 hit.m_damage.m_damage = addvit_dmg;
