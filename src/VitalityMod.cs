@@ -69,8 +69,8 @@ namespace VitalityMod
         private static Dictionary<string, Texture2D> cachedTextures = new Dictionary<string, Texture2D>();
 
         /// <summary>
-        /// The id must stay equal to the 638 passed to RegisterNewSkill in Awake, or every
-        /// GetSkillFactor and RaiseSkill call would address an unregistered skill.
+        /// Awake registers this id through SkillInjector, and every GetSkillFactor and RaiseSkill
+        /// call addresses it.
         /// </summary>
         private static Skills.SkillType skill = (Skills.SkillType)638;
         /// <summary>
@@ -117,7 +117,7 @@ namespace VitalityMod
         //Creates the Configfile and ingamemenu
         private void CreateConfig()
         {
-            NexusID = Config.Bind<int>("1. General", "NexusID", 691, (ConfigDescription)null);
+            NexusID = Config.Bind("1. General", "NexusID", 691);
             cfg_Debug = Config.Bind("1. General", "DebugLog:", false, "enable/disable the debuglog for the console");
 
 
@@ -241,7 +241,7 @@ namespace VitalityMod
             if (cfg_Enable_Mod.Value)
             {
                 // A missing heart.png gives a null icon here, not an exception.
-                SkillInjector.RegisterNewSkill(638, "Vitality", "Increase Health, Stamina, CarryWeight, FoodTimeTickSpeed, WalkSpeed and RunSpeed", 1f, LoadCustomTexture("heart.png"), Skills.SkillType.None);
+                SkillInjector.RegisterNewSkill((int)skill, "Vitality", "Increase Health, Stamina, CarryWeight, FoodTimeTickSpeed, WalkSpeed and RunSpeed", 1f, LoadCustomTexture("heart.png"), Skills.SkillType.None);
             }     
        
             // All patches are applied whatever the enable setting is, so each patch checks its own
